@@ -164,7 +164,7 @@ namespace DaldaTra.DataReader
                         int C_MIN_WIDTH = Math.Max(2, this._parsedLine.Length.ToString().Length);
                         for (int i = 0; i < this._parsedLine.Length; i++)
                         {
-                            sqlObject.SourceFileFieldDefinitions.Add(new clsTextFileFieldDefinition("name=field_" + (i + 1).ToString().PadLeft(C_MIN_WIDTH, '0') + ";type=text"));
+                            sqlObject.SourceFileFieldDefinitions.Add(new clsTextFileFieldDefinition("field_" + (i + 1).ToString().PadLeft(C_MIN_WIDTH, '0') + ":text", false));
                         }
                         break;
                     case false:
@@ -178,7 +178,7 @@ namespace DaldaTra.DataReader
                                 noNameCount++;
                                 fieldName = "no_name_" + noNameCount.ToString();
                             }
-                            sqlObject.SourceFileFieldDefinitions.Add(new clsTextFileFieldDefinition("name=" + fieldName + ";type=text"));
+                            sqlObject.SourceFileFieldDefinitions.Add(new clsTextFileFieldDefinition(fieldName + ":text", false));
                         }
                         break;
                 }

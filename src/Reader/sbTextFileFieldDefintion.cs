@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace DaldaTra.DataReader
 {
-    public class clsTextFileFieldDef
+    public class clsTextFileFieldDefinition
     {
         private Boolean _isFixedWidth;
         private Int32 _start;
@@ -12,7 +12,10 @@ namespace DaldaTra.DataReader
         private Boolean _isLoad = true;
         private String _name = String.Empty;
         private String _datatype = String.Empty;
-        public clsTextFileFieldDef(String definition, Boolean isFixedWidth)
+        private Boolean _isNullable = true;
+        private String _nullValue = null;
+        private String _dateFormat = String.Empty;
+        public clsTextFileFieldDefinition(String definition, Boolean isFixedWidth)
         {
             this._definition = definition;
             this._isFixedWidth = isFixedWidth;
@@ -74,6 +77,29 @@ namespace DaldaTra.DataReader
         public String Datatype
         {
             get { return this._datatype; }
+        }
+        public Boolean IsNullable
+        {
+            get { return this._isNullable; }
+            set { this._isNullable = value; }
+        }
+        public String NullValue
+        {
+            get { return this._nullValue; }
+            set { this._nullValue = value; }
+        }
+        public Boolean IsNullValueDefined
+        {
+            get { return this._nullValue != null; }
+        }
+        public String DateFormat
+        {
+            get { return this._dateFormat; }
+            set { this._dateFormat = value; }
+        }
+        public Boolean IsDateFormatDefined
+        {
+            get { return this._dateFormat.Length > 0; }
         }
     }
 }

@@ -1,0 +1,4 @@
+namespace DaldaTra.SQL
+{
+    public enum DatastoreTypeEnum { TextDelimited = 0, TextFixedWidth = 1 };
+}
