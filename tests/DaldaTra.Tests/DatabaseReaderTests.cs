@@ -12,7 +12,7 @@ namespace DaldaTra.Tests
             ?? "Driver={PostgreSQL Unicode};Server=localhost;Database=daldatra_test;Uid=daldatra;Pwd=daldatra;";
         private const String Query = "SELECT id, name, amount, created, note FROM reader_test ORDER BY id";
 
-        public DatabaseReaderTests()
+        private static void CreateTable()
         {
             using (OdbcConnection connection = new OdbcConnection(OdbcConnectionString))
             {
@@ -28,6 +28,7 @@ namespace DaldaTra.Tests
         [Fact]
         public void QueryGivesSchemaAndRows()
         {
+            CreateTable();
             clsDataReader reader = new clsDataReader();
             reader.InitializeReader("ODBC.POSTGRESQL;" + OdbcConnectionString, Query);
             DataTable schema = reader.GetSchemaTable();
@@ -53,6 +54,7 @@ namespace DaldaTra.Tests
         [Fact]
         public void SharedSnowflakeConnectionIsUsedAndLeftOpen()
         {
+            CreateTable();
             using (OdbcConnection connection = new OdbcConnection(OdbcConnectionString))
             {
                 connection.Open();
