@@ -13,7 +13,11 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
 read -r version cluster port status rest < <(pg_lsclusters -h | head -n 1)
-[ "$status" = online ] || pg_ctlcluster "$version" "$cluster" start
+if [ "$status" != online ]; then
+    # A server that was stopped without shutting down leaves its socket lock, and another process may now hold its PID.
+    rm -f "/var/run/postgresql/.s.PGSQL.$port.lock"
+    pg_ctlcluster "$version" "$cluster" start
+fi
 psql_postgres() { runuser -u postgres -- psql -p "$port" -tAc "$1"; }
 [ "$(psql_postgres "SELECT 1 FROM pg_roles WHERE rolname = 'daldatra'")" = 1 ] ||
     psql_postgres "CREATE ROLE daldatra LOGIN PASSWORD 'daldatra'"
