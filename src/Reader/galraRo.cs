@@ -98,6 +98,7 @@ namespace DaldaTra.DataReader
             if (!isSnowflake)
             {
                 this._sourceDatabaseReader.Close();
+                this._sourceDatabaseConnection.Close();
             }
         }
         public Boolean InitializeReader(clsSQLObject sqlObject)

@@ -38,6 +38,14 @@ namespace DaldaTra.Tests
             Assert.StartsWith("datetime(", (String)schema.Rows[3][clsDataReader.SCHEMA_FIELD_DATA_TYPE_NAME]);
             Assert.Equal(new Object[] { 3, "created", "datetime" }, reader.GetDataProfileSchemaTable().Rows[3].ItemArray);
             Assert.True(reader.ExecuteReader());
+            using (OdbcConnection connection = new OdbcConnection(OdbcConnectionString))
+            {
+                // only the executing reader's connection is open: initialization's is closed
+                connection.Open();
+                OdbcCommand command = connection.CreateCommand();
+                command.CommandText = "SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND pid <> pg_backend_pid()";
+                Assert.Equal(1L, command.ExecuteScalar());
+            }
             Assert.Equal(5, reader.FieldCount);
             Assert.Equal("amount", reader.GetName(2));
             Assert.Equal(3, reader.GetOrdinal("created"));
