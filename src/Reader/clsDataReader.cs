@@ -29,7 +29,7 @@ namespace DaldaTra.DataReader
         private CultureInfo _dateTimeTestCultureInfo = new CultureInfo("en-US");
         private Boolean _sourceFileIsIgnoreLinesMatching;
         private Regex _regexSourceFileIgnoreLinesMatching;
-        private Regex _regextSourceFileIgnoreSsmsRowsAffected = new Regex(@"^\(\d+ row\(?s?\)? affected\)$");
+        private Regex _regexSourceFileIgnoreSsmsRowsAffected = new Regex(@"^\(\d+ row\(?s?\)? affected\)$");
         private Dictionary<string, Int32> _sourceFileFieldDefsOrdinals = new Dictionary<string, Int32>();
         public long RowCount { get; private set; }
         #endregion
@@ -565,7 +565,7 @@ namespace DaldaTra.DataReader
                         }
                         if (this._sqlObject.SourceFileIsIgnoreSsmsRowsAffected)
                         {
-                            if (this._regextSourceFileIgnoreSsmsRowsAffected.Match(this._rawLine.Trim()).Success)
+                            if (this._regexSourceFileIgnoreSsmsRowsAffected.Match(this._rawLine.Trim()).Success)
                             {
                                 continue;
                             }
