@@ -47,7 +47,7 @@ namespace DaldaTra.DataReader
         {
             get { return _sqlObject;  }
         }
-        // used by lanmevio when reading from database
+        // used when reading from database
         private IDbConnection _sourceDatabaseConnection;
         private IDbCommand _sourceDatabaseCommand;
         private IDataReader _sourceDatabaseReader;
@@ -321,7 +321,7 @@ namespace DaldaTra.DataReader
         }
         private void ParseLine()
         {
-            // called by lanmevio to parse a raw line
+            // called by InitializeReader and Read to parse a raw line
             if (_sqlObject.SourceDatastoreType == DatastoreTypeEnum.TextDelimited)
             {
                 if (_sqlObject.SourceFileTextQualifierChar == default)
