@@ -43,7 +43,7 @@ namespace DaldaTra.Tests
                 // only the executing reader's connection is open: initialization's is closed
                 connection.Open();
                 OdbcCommand command = connection.CreateCommand();
-                command.CommandText = "SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND pid <> pg_backend_pid()";
+                command.CommandText = "SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND backend_type = 'client backend' AND pid <> pg_backend_pid()";
                 Assert.Equal(1L, command.ExecuteScalar());
             }
             Assert.Equal(5, reader.FieldCount);
